@@ -174,7 +174,7 @@ namespace VMEInstallAddin
 			txServer.Text = System.Environment.MachineName;
 
 			// get app path
-			sPath = System.Windows.Forms.Application.ExecutablePath.Substring(0,System.Windows.Forms.Application.ExecutablePath.LastIndexOf("\\"));
+			sPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
 			if(!sPath.EndsWith("\\"))
 				sPath = sPath + "\\";
 
