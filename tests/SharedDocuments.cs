@@ -10,7 +10,7 @@ namespace VME.Tests
 {
 	/// <summary>
 	/// A temporary shared documents folder, named as "Common Documents" in the registry, and
-	/// Console.Out read back into Output.
+	/// Console.Out read back through oOutput.
 	/// </summary>
 	public class SharedDocuments : IDisposable
 	{
