@@ -41,12 +41,12 @@ namespace VME.Tests
 		}
 
 		// Returns what the add-in showed.
-		private string launch(bool lConsole, string sButtons)
+		private string launch(bool lConsole, string sButtons, string sMedia=sMEDIA)
 		{
 			oShared.writeConfig("<?xml version=\"1.0\"?><vme><primaryserver value=\"localhost\" /><primaryserverport value=\"" + iPort + "\" /></vme>");
 			oShared.oOutput.GetStringBuilder().Clear();
 			Console.SetIn(new StringReader(sButtons));
-			((IAddInEntryPoint)new VMEAddin.VMEAddin()).Launch(new AddInHost(sMEDIA, lConsole));
+			((IAddInEntryPoint)new VMEAddin.VMEAddin()).Launch(new AddInHost(sMedia, lConsole));
 			return oShared.oOutput.ToString();
 		}
 
@@ -67,6 +67,14 @@ namespace VME.Tests
 			Assert.Contains("[VME UNREGISTERED] VME is stopped.", sShown);
 			Assert.Equal("Started;" + sMEDIA, request("data=status;inputfile"));
 			Assert.Contains("PlayMedia Video: http://localhost:" + iEncodingPort + "/", sShown);
+		}
+
+		[Fact]
+		public void StartSendsAMediaNameWithAmpersandAndHashWhole()
+		{
+			startServer("Y");
+			launch(true, "0\n2\n", @"C:\Videos\Tom & Jerry #1.dvr-ms");
+			Assert.Equal(@"Started;C:\Videos\Tom & Jerry #1.dvr-ms", request("data=status;inputfile"));
 		}
 
 		[Fact]

@@ -177,6 +177,20 @@ namespace VME.Tests
 		}
 
 		[Fact]
+		public void ASharedDocumentsKeyWithoutItsValueIsReported()
+		{
+			using (SharedDocuments oShared=new SharedDocuments())
+			{
+				layOutWindows(oShared);
+				using (Microsoft.Win32.RegistryKey oKey=Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\explorer\Shell Folders", true))
+				{
+					oKey.DeleteValue("Common Documents");
+				}
+				Assert.Equal(new List<string> { "Could not find shared documents path." }, install("localhost", "5051"));
+			}
+		}
+
+		[Fact]
 		public void CancelAnsweredYesEndsTheForm()
 		{
 			using (SharedDocuments oShared=new SharedDocuments())

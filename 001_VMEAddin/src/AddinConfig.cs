@@ -67,6 +67,7 @@ namespace VMEAddin
 	            RegistryKey ShellRegKey = Registry.LocalMachine;
 				ShellRegKey = ShellRegKey.OpenSubKey(sSHAREDDOCREG);
 				sSharedDocPath=(string)(ShellRegKey.GetValue(sSHAREDDOCKEY));
+				ShellRegKey.Close();
 			}
 	        catch (Exception)
 			{

@@ -456,8 +456,8 @@ namespace VMEAddin
 			// Hashtable order is not fixed, so the parameters in the query string can come in any
 			// order.
 			htProps.Add("command","start");
-			// The name from the media context goes into the URL as it is, without encoding. A null
-			// entry gives an empty inputfile value.
+			// The name from the media context is URL-encoded by runRequest. A null entry gives an
+			// empty inputfile value.
 			htProps.Add("inputfile",sFile);
 			
 			// Post message
@@ -725,13 +725,13 @@ namespace VMEAddin
 				{
 					if (sParam.Length==0)
 					{
-						// Keys and values are joined without URL encoding, so the characters '&',
-						// '=', '#' and spaces in values reach the server unescaped.
-						sParam+=oEnum.Key+"="+oEnum.Value;
+						// Values are URL-encoded, so '&', '=', '#' and spaces in a file name reach
+						// the server whole; a null value gives an empty one.
+						sParam+=oEnum.Key+"="+Uri.EscapeDataString(String.Concat(oEnum.Value));
 					}
 					else
 					{
-						sParam+="&"+oEnum.Key+"="+oEnum.Value;
+						sParam+="&"+oEnum.Key+"="+Uri.EscapeDataString(String.Concat(oEnum.Value));
 					}
 				}
 			

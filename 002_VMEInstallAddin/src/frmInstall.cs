@@ -466,7 +466,8 @@ namespace VMEInstallAddin
 			{
 				RegistryKey rootkey = Registry.LocalMachine;
 				rootkey = rootkey.OpenSubKey(sSHAREDDOCREG);
-				lResult = (String) rootkey.GetValue(sSHAREDDOCKEY);
+				lResult = (String) rootkey.GetValue(sSHAREDDOCKEY, "");
+				rootkey.Close();
 			
 			}
 			catch(Exception)
@@ -492,7 +493,8 @@ namespace VMEInstallAddin
 					System.IO.Directory.CreateDirectory(sConfigFilePath);
 				}
 				// copy files
-				this.copyFiles(sConfigFilePath);
+				if(!this.copyFiles(sConfigFilePath))
+					showMessage("Could not copy files.");
 
 				// now add config file name
 				sConfigFilePath = sConfigFilePath + sCONFIGFILE;
@@ -533,7 +535,7 @@ namespace VMEInstallAddin
 			bool lResult = false;
 			try
 			{
-				Convert.ToInt32(sNumber);
+				Convert.ToUInt16(sNumber);
 				lResult = true;
 			}
 			catch(Exception)
