@@ -22,7 +22,7 @@ printf '<values>\n<value name="Common Documents"\ntype="string">%s</value>\n</va
 case "$1" in
 	install)
 		shift
-		exec mono 002_VMEInstallAddin/bin/Debug/net48/VMEInstallAddin.exe "$@"
+		exec mono VMEInstallAddin/bin/Debug/net48/VMEInstallAddin.exe "$@"
 		;;
 	server)
 		shift
@@ -30,7 +30,7 @@ case "$1" in
 		;;
 	addin)
 		shift
-		exec mono "$windir/eHome/ehshell.exe" 002_VMEInstallAddin/bin/Debug/net48/vme1.mcl "$@"
+		exec mono "$windir/eHome/ehshell.exe" VMEInstallAddin/bin/Debug/net48/vme1.mcl "$@"
 		;;
 	*)
 		echo "usage: $0 install [u] | server [port] [Y|N] [encoding port] | addin [media file] [extender]" >&2
