@@ -261,11 +261,11 @@ namespace VMEAddin
 				if (sData.Length==5)
 				{
 					// Set local variables.
-					string sReuse=sData[0].ToLower();
+					string sLiveStream=sData[0].ToLower();
 					string sServerPro = sData[1].Substring(sData[1].LastIndexOf("\\") + 1);
 					// Field 0 says whether a live stream is available. With a stream, console
 					// users get a Play submenu and extenders get stream playback only.
-					if (sReuse.Equals("y") || sReuse.Equals("true") || sReuse.Equals("yes") )
+					if (sLiveStream.Equals("y") || sLiveStream.Equals("true") || sLiveStream.Equals("yes") )
 					{
                         if( !lExtender )	// IF MCE CONSOLE, DISPLAY FULL OPTIONS 
                         {
@@ -479,8 +479,8 @@ namespace VMEAddin
 						if (sData.Length==5)
 						{
 							// Set local variables.
-							string sReuse=sData[0].ToLower();
-							if (sReuse.Equals("y") || sReuse.Equals("true") || sReuse.Equals("yes") )
+							string sLiveStream=sData[0].ToLower();
+							if (sLiveStream.Equals("y") || sLiveStream.Equals("true") || sLiveStream.Equals("yes") )
 							{
 								// Select Values to display
                                 if (lExtender)
@@ -644,7 +644,7 @@ namespace VMEAddin
 		/// <returns>
 		/// String Containing:
 		/// 
-		/// 	Whether Start/Unpause action can resume. "Y" or "N".<br>
+		/// 	Whether a live stream is available. "Y" or "N".<br>
 		/// 	Name of Xml File Used to Encode. <br>
 		///     Current Progress Of Encoding.<br>
 		///     Name of Output File Used to Encode. <br>

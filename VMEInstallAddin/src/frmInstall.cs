@@ -461,22 +461,22 @@ namespace VMEInstallAddin
 		{
 			// Any failure, including a missing registry key, gives "". Callers treat an empty
 			// result as "not found".
-			String lResult = "";
+			String sResult = "";
 			try
 			{
 				RegistryKey rootkey = Registry.LocalMachine;
 				rootkey = rootkey.OpenSubKey(sSHAREDDOCREG);
-				lResult = (String) rootkey.GetValue(sSHAREDDOCKEY, "");
+				sResult = (String) rootkey.GetValue(sSHAREDDOCKEY, "");
 				rootkey.Close();
 			
 			}
 			catch(Exception)
 			{
 				//something wrong
-				lResult = "";
+				sResult = "";
 			}
 		
-			return lResult;
+			return sResult;
 		}
 		private bool createConfigFile()
 		{
