@@ -116,9 +116,7 @@ namespace VMEAddin
 		/// -----------------------------------------
         private void getConfigFileValues()
 		{
-			// This has the same folder and file as sSHAREDLOCATION and sCONFIGFILE, written out
-			// here by hand. Keep the two in step if either changes.
-			string sFullPath=sSharePath+@"\VME\config.xml";
+			string sFullPath=sSharePath+sSHAREDLOCATION+sCONFIGFILE;
 			try
 			{
 				// A missing file throws FileNotFoundException, which is an IOException, so it is
